@@ -1,0 +1,43 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Text.Json;
+
+namespace ZalreLia.Utilities
+{
+    /// <summary>
+    /// Parses JSON into Dictionary&lt;string, object&gt;, List&lt;object&gt;, string, long, double,
+    /// bool or null.
+    /// </summary>
+    public static class Json
+    {
+        public static object Deserialize(string json)
+        {
+            using (JsonDocument document = JsonDocument.Parse(json))
+            {
+                return ToObject(document.RootElement);
+            }
+        }
+
+        private static object ToObject(JsonElement element)
+        {
+            switch (element.ValueKind)
+            {
+                case JsonValueKind.Object:
+                    return element.EnumerateObject().ToDictionary(property => property.Name, property => ToObject(property.Value));
+                case JsonValueKind.Array:
+                    return element.EnumerateArray().Select(ToObject).ToList();
+                case JsonValueKind.String:
+                    return element.GetString();
+                case JsonValueKind.Number:
+                    long wholeNumber;
+                    return element.TryGetInt64(out wholeNumber) ? (object)wholeNumber : element.GetDouble();
+                case JsonValueKind.True:
+                    return true;
+                case JsonValueKind.False:
+                    return false;
+                default:
+                    return null;
+            }
+        }
+    }
+}
