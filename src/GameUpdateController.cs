@@ -157,15 +157,16 @@ namespace ZalreLia.GameUpdate
             // hour until a config has been processed once.
             updateInterval 				     								= RGPlayerPref.GetFloat("UpdateInterval", DEFAULT_UPDATE_TIME_INTERVAL);
 			ZalreLiaLogs.Log(" Update Time Interval : "+updateInterval + " Hours");
-            ZalreLiaLogs.Log(" Time Difference : " + timeDifference.Seconds);
+            ZalreLiaLogs.Log(" Time Difference : " + timeDifference.TotalSeconds);
 
+			 frequencyCount													= RGPlayerPref.GetInt("FrequnceCount", 0);
+			isNewRequest														=false;
             // updateInterval is in hours; 6 hours compares against 21600 seconds.
-            if (timeDifference.Seconds == 0 || timeDifference.Seconds >= updateInterval * 3600||flag) 
+            if (timeDifference.TotalSeconds == 0 || timeDifference.TotalSeconds >= updateInterval * 3600||flag) 
 			{
 				frequencyCount 													=0;
 				isNewRequest														=true;
 			}
-			 frequencyCount													= RGPlayerPref.GetInt("FrequnceCount", 0);
 			// Defaults to 1, so a first launch counts as retry-enabled. A successful response
 			// stores 0 and a failed one stores 1.
 			isFrequencyCountEnable											= Convert.ToBoolean(RGPlayerPref.GetInt("FrequencyCountEnable", 1) );
@@ -175,9 +176,10 @@ namespace ZalreLia.GameUpdate
 
             retryFrequency 				     								= RGPlayerPref.GetInt("RetryFrequency", 3);
 			// A request is made while retry counting is enabled and fewer than retryFrequency
-			// failures are stored, or whenever the build version changed. With retryFrequency 3,
+			// failures are stored, whenever the build version changed, or once updateInterval has
+			// passed (which also restarts the failure count). With retryFrequency 3,
 			// the third stored failure stops further requests.
-			if ((isFrequencyCountEnable&&frequencyCount<retryFrequency)||GameUpdateManager.IsBuildVersionUpdated()) 
+			if ((isFrequencyCountEnable&&frequencyCount<retryFrequency)||GameUpdateManager.IsBuildVersionUpdated()||isNewRequest) 
 			{
 				isNewRequest													=true;
 			}
