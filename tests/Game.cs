@@ -46,7 +46,12 @@ namespace GameUpdate.Tests
             freePort.Stop();
             Process store = Process.Start(new ProcessStartInfo("dotnet") { ArgumentList = { Path.Combine(AppContext.BaseDirectory, "StoreServer.dll"), port.ToString(), appsFile }, RedirectStandardOutput = true });
             store.BeginOutputReadLine();
-            AppDomain.CurrentDomain.ProcessExit += (sender, e) => store.Kill();
+            AppDomain.CurrentDomain.ProcessExit += (sender, e) =>
+            {
+                store.Kill();
+                Directory.Delete(folder, true);
+                File.Delete(appsFile);
+            };
             string server = "http://127.0.0.1:" + port;
             Environment.SetEnvironmentVariable("WWW_SERVER", server);
             using (HttpClient client = new HttpClient())
