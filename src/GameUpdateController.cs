@@ -31,7 +31,7 @@ namespace ZalreLia.GameUpdate
 		private static string ANDROID_APP_AVAILIBLE_DATA_FILE_PATH							=GAME_UPDATE_FOLDER_PATH+"/"+ANDROID_APP_AVAILIBLE_DATA_FILE;
 		private static string APPSTORE_DATA_FILE_PATH										=GAME_UPDATE_FOLDER_PATH+"/"+APPSTORE_DATA_FILE;
 		private const string PATH_GAME_BALANCING_DEFAULT_JSON = "/Resources/SeldeTroData/game_variable_api_files/";
-		private static string DEFAULT_FILE_PATH =Application.dataPath+ "/Resources/SeldeTroData/game_variable_api_files/cdn_files";
+		private static string DEFAULT_FILE_PATH =Application.dataPath+ PATH_GAME_BALANCING_DEFAULT_JSON+DEFAULT_CDN_FOLDER;
 		private const  string folderDefaultCDNFilesPath                                 = "SeldeTroData/game_variable_api_files/cdn_files/";
 		private const string  SAVED_APPSTORE_DATA_FILE								="saved_appstore_data.txt";
 		private const string  ANDROID_APP_AVAILIBLE_DATA_FILE						="android_app_available_data.txt";
@@ -61,7 +61,7 @@ namespace ZalreLia.GameUpdate
 		private static int 			frequencyCount								        	=0;
 		private static int 			retryFrequency 												=4;
 		private const int			DEFAULT_UPDATE_TIME_INTERVAL 								=1; //hour
-		private static float 		updateInterval												= 1;
+		private static float 		updateInterval												= DEFAULT_UPDATE_TIME_INTERVAL;
 		private static bool 		isFrequencyCountEnable										=false;
 		private static bool 		isNewRequest												=false;
 		private static bool 		flag														=false;
@@ -126,7 +126,7 @@ namespace ZalreLia.GameUpdate
             DateTime currentTimeDate;
             if (currentTime != null)
             {
-                currentTimeDate 											= DateTime.ParseExact(currentTime, "MM/dd/yyyy HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture);
+                currentTimeDate 											= DateTime.ParseExact(currentTime, "MM/dd/yyyy HH:mm:ss", CultureInfo.InvariantCulture);
                 // Overwritten on every call, so the next difference is measured from this call.
                 Util.putStringInPref(SAVE_TIME_KEY, currentTime);
             }
@@ -307,12 +307,12 @@ namespace ZalreLia.GameUpdate
 		/// </summary>
 		internal static bool GetForceUpdateStatus()
 		{
-			if(gameSettingDictionary.ContainsKey("isForceUpdate"))
+			if(gameSettingDictionary.ContainsKey(AppStoreData.FORCE_UPDATE_STATUS_KEY))
 			{
 				// bool.Parse accepts "true" or "false" in any letter case and throws
 				// FormatException for anything else. Before a config is processed, the dictionary
 				// is empty and this returns false.
-				return bool.Parse(gameSettingDictionary["isForceUpdate"].ToString());
+				return bool.Parse(gameSettingDictionary[AppStoreData.FORCE_UPDATE_STATUS_KEY].ToString());
 			}
 			else
 			{
@@ -329,27 +329,27 @@ namespace ZalreLia.GameUpdate
 			{
 				// Platforms without a branch keep the previous value, which is initially the
 				// generic cdn_files folder.
-				DEFAULT_FILE_PATH 		= Application.dataPath + "/Resources/SeldeTroData/game_variable_api_files/"+ANDROID_CDN_FOLDER;
+				DEFAULT_FILE_PATH 		= Application.dataPath + PATH_GAME_BALANCING_DEFAULT_JSON+ANDROID_CDN_FOLDER;
 			}
 			else
 				if(DeviceInfoManager .GetPlatform()==Plateform.IOS)
 			{
-				DEFAULT_FILE_PATH 		= Application.dataPath + "/Resources/SeldeTroData/game_variable_api_files/"+IOS_CDN_FOLDER;
+				DEFAULT_FILE_PATH 		= Application.dataPath + PATH_GAME_BALANCING_DEFAULT_JSON+IOS_CDN_FOLDER;
 			}
 			else 
 				if(DeviceInfoManager .GetPlatform()==Plateform.Amazon)
 			{
-				DEFAULT_FILE_PATH 		= Application.dataPath + "/Resources/SeldeTroData/game_variable_api_files/"+AMAZON_CDN_FOLDER;
+				DEFAULT_FILE_PATH 		= Application.dataPath + PATH_GAME_BALANCING_DEFAULT_JSON+AMAZON_CDN_FOLDER;
 			}
 			else 
 				if(DeviceInfoManager .GetPlatform()==Plateform.TVOS_IOS)
 			{
-				DEFAULT_FILE_PATH 		= Application.dataPath + "/Resources/SeldeTroData/game_variable_api_files/"+TVOS_CDN_FOLDER;
+				DEFAULT_FILE_PATH 		= Application.dataPath + PATH_GAME_BALANCING_DEFAULT_JSON+TVOS_CDN_FOLDER;
 			}
             else
                 if (DeviceInfoManager .GetPlatform()==Plateform.TIZEN)
                 {
-				DEFAULT_FILE_PATH 		= Application.dataPath + "/Resources/SeldeTroData/game_variable_api_files/"+TIZEN_CDN_FOLDER;
+				DEFAULT_FILE_PATH 		= Application.dataPath + PATH_GAME_BALANCING_DEFAULT_JSON+TIZEN_CDN_FOLDER;
 				}
 		}
 		/// <summary>
@@ -550,7 +550,7 @@ namespace ZalreLia.GameUpdate
                 frequencyCount++;
                 Util.putIntInPref("FrequnceCount", frequencyCount);
                 Util.putIntInPref("FrequencyCountEnable", 1);
-                if (pluginSettingDictionary.ContainsKey("isForceUpdate"))
+                if (pluginSettingDictionary.ContainsKey(AppStoreData.FORCE_UPDATE_STATUS_KEY))
                 {
                     SendLastSavedAppStoreDataCallback();
                 }
@@ -650,7 +650,7 @@ namespace ZalreLia.GameUpdate
                             bundleVerison = match.Groups[1].Value;
                             // Add throws ArgumentException when the config already has a top-level
                             // "version" key.
-                            appStoreMetaInfoDicationary.Add("version", bundleVerison);
+                            appStoreMetaInfoDicationary.Add(AppStoreData.APPSTORE_VERSION_KEY, bundleVerison);
                             ZalreLiaLogs.Log("Version Found : " + bundleVerison);
                             SendCurrentStateCallback();
                             flag = true;
@@ -690,12 +690,12 @@ namespace ZalreLia.GameUpdate
 							if(resultMetaInfo.ContainsKey(keyVersion))
 							{
 								string bundleVerison						=	resultMetaInfo[keyVersion].ToString();
-								appStoreMetaInfoDicationary.Add("version",bundleVerison);
+								appStoreMetaInfoDicationary.Add(AppStoreData.APPSTORE_VERSION_KEY,bundleVerison);
 								ZalreLiaLogs.Log("Version Found : " + bundleVerison);
 								// keyTrackId holds the key name up to here and the store id from
 								// here on.
 								keyTrackId									=	resultMetaInfo[keyTrackId].ToString();
-								pluginSettingDictionary.Add("trackId", keyTrackId);
+								pluginSettingDictionary.Add(AppStoreData.APPSTORE_TRACK_ID_KEY, keyTrackId);
 								appStoreMetaInfoDicationary[PLUGIN_SETTING_KEY]	= pluginSettingDictionary;
 								ZalreLiaLogs.Log(" App Track Id : "+keyTrackId);
 								SendCurrentStateCallback();
@@ -734,7 +734,7 @@ namespace ZalreLia.GameUpdate
                         if (match.Success)
                         {
                             bundleVerison = match.Groups[1].Value;
-                            appStoreMetaInfoDicationary.Add("version", bundleVerison);
+                            appStoreMetaInfoDicationary.Add(AppStoreData.APPSTORE_VERSION_KEY, bundleVerison);
                             ZalreLiaLogs.Log("Version Found : " + bundleVerison);
 
                             SendCurrentStateCallback();
