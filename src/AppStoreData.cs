@@ -203,9 +203,8 @@ namespace ZalreLia.GameUpdate
             // one and from this saved value, whose default is "0.0.0". Example: installed 1.0,
             // store 1.1, saved 1.1 gives false. This class never writes this key.
             string savedVersion = RGPlayerPref.GetString("GameUpdate_SavedVersion", "0.0.0");
-            string appstoreVersion = AppStoreBuildVersion;
 
-            if (!savedVersion.Equals(appstoreVersion))
+            if (!savedVersion.Equals(AppStoreBuildVersion))
             {
                 if (isVersionChanged == true)
                 {
@@ -230,16 +229,13 @@ namespace ZalreLia.GameUpdate
             dictionary.Add(CURRENT_VERSION_KEY, "");
             dictionary.Add(APPSTORE_VERSION_KEY, "");
 
-            string forceUpdateStatus = "false";
-            string whatsNewString = "";
             var gameSettings = new Dictionary<string, object>();
-            gameSettings.Add(FORCE_UPDATE_STATUS_KEY, forceUpdateStatus);
-            gameSettings.Add(WHATS_NEW_KEY, whatsNewString);
+            gameSettings.Add(FORCE_UPDATE_STATUS_KEY, "false");
+            gameSettings.Add(WHATS_NEW_KEY, "");
             dictionary.Add(GAME_SETTING_KEY, gameSettings);
 
-            string trackIdString = "";
             var pluginSettings = new Dictionary<string, object>();
-            pluginSettings.Add(APPSTORE_TRACK_ID_KEY, trackIdString);
+            pluginSettings.Add(APPSTORE_TRACK_ID_KEY, "");
             dictionary.Add(PLUGIN_SETTING_KEY, pluginSettings);
 
             return new AppStoreData(dictionary);

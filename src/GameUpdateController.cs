@@ -755,8 +755,7 @@ namespace ZalreLia.GameUpdate
             savedAppStoreData = new AppStoreData(appStoreMetaInfoDicationary);
             // Marks the current store version as seen and stores it under GameUpdate_SavedVersion.
             savedAppStoreData.isVersionChanged = false;
-            string version = savedAppStoreData.AppStoreBuildVersion;
-            Util.putStringInPref("GameUpdate_SavedVersion", version);
+            Util.putStringInPref("GameUpdate_SavedVersion", savedAppStoreData.AppStoreBuildVersion);
             Util.WriteObjectToStorage(savedAppStoreData, SAVED_APPSTORE_DATA_FILE_PATH);
             ZalreLiaLogs.Log("Updated AppStore Data : " + savedAppStoreData.Print());
         }
@@ -774,10 +773,9 @@ namespace ZalreLia.GameUpdate
 				{
 					if(savedAppStoreData																!=null)
 					{
-						string appTrackId															=savedAppStoreData.TrackId;
 						// The us storefront path is used whatever the device country is. A trackId
 						// of 123456789 gives id123456789?mt=8.
-						store																	="itms-apps://itunes.apple.com/us/app/pages/id"+appTrackId+"?mt=8";
+						store																	="itms-apps://itunes.apple.com/us/app/pages/id"+savedAppStoreData.TrackId+"?mt=8";
 						Application.OpenURL														(store);
 						return;
 					}
