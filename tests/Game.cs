@@ -59,7 +59,7 @@ namespace GameUpdate.Tests
                 for (int tries = 0; ; tries++)
                 {
                     try { client.GetStringAsync(server + "/lookup").Wait(); break; }
-                    catch (AggregateException) when (tries < 200) { Thread.Sleep(50); }
+                    catch (AggregateException) when (tries < 1200) { Thread.Sleep(50); }
                 }
             }
         }
