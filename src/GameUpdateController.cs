@@ -64,7 +64,7 @@ namespace ZalreLia.GameUpdate
 		private static float 		updateInterval												= DEFAULT_UPDATE_TIME_INTERVAL;
 		private static bool 		isFrequencyCountEnable										=false;
 		private static bool 		isNewRequest												=false;
-		private static bool 		flag														=false;
+		private static bool 		isCallbackHandled														=false;
 		private static string 		android_app_available_request;
 		private static string 		android_appstore_request;
 		private static string 		ios_appstore_request;
@@ -100,7 +100,7 @@ namespace ZalreLia.GameUpdate
 		{
             // All state is static, so a new call replaces the callback, dictionaries and paths of
             // any earlier check.
-            flag													   		=false;
+            isCallbackHandled													   		=false;
 			appStoreMetaInfoDicationary 						   			=new Dictionary<string, object>();
 			pluginSettingDictionary 							   			=new Dictionary<string, object>();
 			gameSettingDictionary 								   			=new Dictionary<string, object>();
@@ -162,7 +162,7 @@ namespace ZalreLia.GameUpdate
 			 frequencyCount													= RGPlayerPref.GetInt("FrequnceCount", 0);
 			isNewRequest														=false;
             // updateInterval is in hours; 6 hours compares against 21600 seconds.
-            if (timeDifference.TotalSeconds == 0 || timeDifference.TotalSeconds >= updateInterval * 3600||flag) 
+            if (timeDifference.TotalSeconds == 0 || timeDifference.TotalSeconds >= updateInterval * 3600||isCallbackHandled) 
 			{
 				frequencyCount 													=0;
 				isNewRequest														=true;
@@ -193,7 +193,7 @@ namespace ZalreLia.GameUpdate
                 ZalreLiaLogs.Log("New Request !!");
 				// Set before downloading so that SendLastSavedAppStoreDataCallback at the end of
 				// this method returns early and the download result sends the callback instead.
-				flag 															=true;
+				isCallbackHandled 															=true;
 				DownloadAppStoreData();
 			}
             ZalreLiaLogs.Log("Saved Data Request !!");
@@ -206,8 +206,8 @@ namespace ZalreLia.GameUpdate
                 ProcessAppStoreData(appStoreData);
             }
 
-            // Returns early whenever flag is set, which covers a new request in progress and a
-            // version already sent from the saved page.
+            // Returns early whenever isCallbackHandled is set, which covers a new request in
+            // progress and a version already sent from the saved page.
             SendLastSavedAppStoreDataCallback();
             return savedAppStoreData;
 		}
@@ -357,9 +357,9 @@ namespace ZalreLia.GameUpdate
 		/// </summary>
 		private static void SendLastSavedAppStoreDataCallback()
 		{
-			// flag makes this a one-shot per check. Callers clear flag first when the saved data
-			// has to be delivered.
-			if(flag)
+			// isCallbackHandled makes this a one-shot per check. Callers clear isCallbackHandled
+			// first when the saved data has to be delivered.
+			if(isCallbackHandled)
 			{
 				return;
 			}
@@ -370,7 +370,7 @@ namespace ZalreLia.GameUpdate
 			if (onGameUpdateDataReceived!=null) 
 			{
 				ZalreLiaLogs.Log(" SendLastSavedAppStoreDataCallback : ");
-				flag																 					=true;
+				isCallbackHandled																 					=true;
 				onGameUpdateDataReceived(savedAppStoreData);
 				// Cleared so the saved-data callback fires at most once per CheckForGameUpdate.
 				// SendCurrentStateCallback leaves the callback set.
@@ -390,7 +390,7 @@ namespace ZalreLia.GameUpdate
             Util.WriteObjectToStorage(savedAppStoreData, SAVED_APPSTORE_DATA_FILE_PATH);
             if (onGameUpdateDataReceived != null)
             {
-                flag 													= true;
+                isCallbackHandled 													= true;
                 onGameUpdateDataReceived(savedAppStoreData);
             }
             else
@@ -571,7 +571,7 @@ namespace ZalreLia.GameUpdate
 			{
 				ZalreLiaLogs.Log("#### SDK Not Enabled ####");
 				// Cleared so the following call is not skipped.
-				flag											=false;
+				isCallbackHandled											=false;
 				SendLastSavedAppStoreDataCallback();
 				return false;
 			}
@@ -590,7 +590,7 @@ namespace ZalreLia.GameUpdate
 			else
 			{
 				ZalreLiaLogs.Log("App Not Found !!");
-				flag												= false;
+				isCallbackHandled												= false;
 				SendLastSavedAppStoreDataCallback();
             }
 		}
@@ -636,12 +636,12 @@ namespace ZalreLia.GameUpdate
 			{
 				if(pluginSettingDictionary.ContainsKey(ANDROID_APP_VERSION_REGX_KEY))
 				{
-					string versions											=	pluginSettingDictionary[ANDROID_APP_VERSION_REGX_KEY].ToString();
+					string versionRegex											=	pluginSettingDictionary[ANDROID_APP_VERSION_REGX_KEY].ToString();
 					
-					ZalreLiaLogs.Log("Find Version Using REGX : "+versions +" in response" );
-                    if (versions != null)
+					ZalreLiaLogs.Log("Find Version Using REGX : "+versionRegex +" in response" );
+                    if (versionRegex != null)
                     {
-                        var match = new Regex(versions).Match(data);
+                        var match = new Regex(versionRegex).Match(data);
                         string bundleVerison = "";
                         if (match.Success)
                         {
@@ -653,7 +653,7 @@ namespace ZalreLia.GameUpdate
                             appStoreMetaInfoDicationary.Add(AppStoreData.APPSTORE_VERSION_KEY, bundleVerison);
                             ZalreLiaLogs.Log("Version Found : " + bundleVerison);
                             SendCurrentStateCallback();
-                            flag = true;
+                            isCallbackHandled = true;
                             return;
                         }
                        
@@ -661,7 +661,7 @@ namespace ZalreLia.GameUpdate
                  
                     
 				}
-				flag												= false;
+				isCallbackHandled												= false;
 				SendLastSavedAppStoreDataCallback();
 			}
 		}
@@ -699,18 +699,18 @@ namespace ZalreLia.GameUpdate
 								appStoreMetaInfoDicationary[PLUGIN_SETTING_KEY]	= pluginSettingDictionary;
 								ZalreLiaLogs.Log(" App Track Id : "+keyTrackId);
 								SendCurrentStateCallback();
-								flag									= true;
+								isCallbackHandled									= true;
 								return;
 							}
 						}
 					}
-					flag													= false;
+					isCallbackHandled													= false;
 					SendLastSavedAppStoreDataCallback();
 				}
 				catch(Exception execption)
 				{
 					ZalreLiaLogs.Log(execption.ToString());
-					flag													= false;
+					isCallbackHandled													= false;
 					SendLastSavedAppStoreDataCallback();
 				}
 			}
@@ -723,13 +723,13 @@ namespace ZalreLia.GameUpdate
 			{
 				if(pluginSettingDictionary.ContainsKey(AMAZONE_APP_VERSION_REGX_KEY))
 				{
-					string versions											=	pluginSettingDictionary[AMAZONE_APP_VERSION_REGX_KEY].ToString();
-					ZalreLiaLogs.Log("Find Version Using REGX : "+versions +" in response" );
-                    if (versions != null)
+					string versionRegex											=	pluginSettingDictionary[AMAZONE_APP_VERSION_REGX_KEY].ToString();
+					ZalreLiaLogs.Log("Find Version Using REGX : "+versionRegex +" in response" );
+                    if (versionRegex != null)
                     {
                         // With the default pattern, "<li><strong>Version:</strong>2.3.1</li>"
                         // gives group 1 "2.3.1".
-                        var match = new Regex(versions).Match(data);
+                        var match = new Regex(versionRegex).Match(data);
                         string bundleVerison = "";
                         if (match.Success)
                         {
@@ -738,14 +738,14 @@ namespace ZalreLia.GameUpdate
                             ZalreLiaLogs.Log("Version Found : " + bundleVerison);
 
                             SendCurrentStateCallback();
-                            flag = true;
+                            isCallbackHandled = true;
                             return;
                         }
                        
                     }
                    
 				}
-				flag												= false;
+				isCallbackHandled												= false;
 				SendLastSavedAppStoreDataCallback();
 			}
 		}
