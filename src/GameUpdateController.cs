@@ -56,7 +56,7 @@ namespace ZalreLia.GameUpdate
 		private const string  IOS_APP_STORE_DATA_KEY								="iosStoreData";
 		private const string  AMAZON_APP_STORE_DATA_KEY								="amazonStoreData";
 		private const string  SAVE_TIME_KEY											="savedTime";
-		private const string  KEY_BUILD_VERSION										= "game_build_version";
+		internal const string KEY_BUILD_VERSION										= "game_build_version";
 
 		private static int 			frequencyCount								        	=0;
 		private static int 			retryFrequency 												=4;

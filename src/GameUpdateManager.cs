@@ -7,8 +7,6 @@ namespace ZalreLia.GameUpdate
     /// </summary>
     public static class GameUpdateManager
     {
-        private const string KEY_BUILD_VERSION = "game_build_version";
-
         public delegate void OnGameUpdateDataReceived(AppStoreData data);
 
         /// <summary>
@@ -17,12 +15,12 @@ namespace ZalreLia.GameUpdate
         internal static bool IsBuildVersionUpdated()
         {
             string buildVersion = DeviceInfoManager.GetBuildVersion();
-            if (buildVersion == RGPlayerPref.GetString(KEY_BUILD_VERSION, null))
+            if (buildVersion == RGPlayerPref.GetString(GameUpdateController.KEY_BUILD_VERSION, null))
             {
                 return false;
             }
             ZalreLiaLogs.Log("Build Version Updated : " + buildVersion);
-            Util.putStringInPref(KEY_BUILD_VERSION, buildVersion);
+            Util.putStringInPref(GameUpdateController.KEY_BUILD_VERSION, buildVersion);
             return true;
         }
 
